@@ -148,7 +148,12 @@ namespace VALRELIO.Workflow.WorkflowEngines.Service
     {
         private static readonly List<Task> Saved = new List<Task>();
 
+        // Set by a test to stand for a store that refuses every save (a database error).
+        public static bool Unavailable { get; set; }
+
         public void SaveTasks(List<Task> tasks) {
+            if (Unavailable)
+                throw new System.InvalidOperationException("The task store is unavailable.");
             foreach (Task task in tasks) {
                 int i = Saved.FindIndex(t => t.ID == task.ID);
                 if (i < 0)

@@ -149,6 +149,16 @@ public class MessagingTests
         Sent("taskDist");
         Task bob = Assert.Single(Saved(t => t.ParentID == sales.ID));
         Assert.Equal(("/1.O/10.D/102.S", "Bob", TaskKind.Post), (bob.ExecutorFullID, bob.ExecutorName, bob.Kind));
+
+        Task refused = Sales();
+        Run(On("count"), refused);
+        TaskRepositoryService.Unavailable = true;
+        try {
+            Assert.Throws<InvalidOperationException>(() => Delivered());
+        } finally {
+            TaskRepositoryService.Unavailable = false;
+        }
+        Assert.Empty(Saved(t => t.ParentID == refused.ID));
     }
 
     [Fact]

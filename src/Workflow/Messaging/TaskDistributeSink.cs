@@ -39,6 +39,7 @@ namespace VALRELIO.Workflow.Messaging
             }
             catch
             {
+                throw;
             }
         }
 
