@@ -19,7 +19,7 @@ namespace VALRELIO.Workflow.Messaging
     /// </description>
     public class TaskDistributeSink : IMessageSink
     {
-        private void DoSaveTasks2(IWorkflowService service, List<Task> tasks)
+        private void DoSaveWithRetry(IWorkflowService service, List<Task> tasks)
         {
             try
             {
@@ -31,11 +31,11 @@ namespace VALRELIO.Workflow.Messaging
             }
         }
 
-        private void DoSaveTasks3(IWorkflowService service, List<Task> tasks)
+        private void DoSaveBatch(IWorkflowService service, List<Task> tasks)
         {
             try
             {
-                DoSaveTasks2(service, tasks);
+                DoSaveWithRetry(service, tasks);
             }
             catch
             {
@@ -53,12 +53,12 @@ namespace VALRELIO.Workflow.Messaging
                 ts.Add(tasks[i]);
                 if ((i % 50) == 0)
                 {
-                    DoSaveTasks3(service, ts);
+                    DoSaveBatch(service, ts);
                     ts.Clear();
                 }
             }
             if (ts.Count > 0)
-                DoSaveTasks3(service, ts);
+                DoSaveBatch(service, ts);
         }
 
         private Task DoCreateTask(string parent, Task task, TaskExecutor te)
@@ -87,7 +87,7 @@ namespace VALRELIO.Workflow.Messaging
             return t;
         }
 
-        private List<Task> DoCreateTasks(Task task, Hashtable htExecutor)
+        private List<Task> DoCreateToTasks(Task task, Hashtable htExecutor)
         {
             string parent = task.ID;
             List<Task> tasks = new List<Task>();
@@ -114,7 +114,7 @@ namespace VALRELIO.Workflow.Messaging
             return tasks;
         }
 
-        private List<Task> DoCreateTasks2(Task task, Hashtable htExecutor)
+        private List<Task> DoCreateCCTasks(Task task, Hashtable htExecutor)
         {
             string post = task.ParentID;
             List<Task> tasks = new List<Task>();
@@ -187,9 +187,9 @@ namespace VALRELIO.Workflow.Messaging
                 Task t = tasks[i];
                 List<Task> newTasks;
                 if (t.MessageKind == MessageKind.To)
-                    newTasks = DoCreateTasks(t, htTo);
+                    newTasks = DoCreateToTasks(t, htTo);
                 else
-                    newTasks = DoCreateTasks2(t, htCC);
+                    newTasks = DoCreateCCTasks(t, htCC);
 
                 DoSaveTasks(t, newTasks);
             }

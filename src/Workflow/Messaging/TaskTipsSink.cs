@@ -28,7 +28,7 @@ namespace VALRELIO.Workflow.Messaging
             return null;
         }
 
-        private ISender DoCreateSender2(string name) {
+        private ISender DoCreateTypedSender(string name) {
             ISender sender = DoCreateSender(name);
             if (sender == null)
                 return null;
@@ -39,13 +39,13 @@ namespace VALRELIO.Workflow.Messaging
 
 
         private void DoCount(Message msg, Task task) {
-            ISender sender = DoCreateSender2("count");
+            ISender sender = DoCreateTypedSender("count");
             sender.Count(msg, task);
         }
 
         private void DoSendMsg(Message msg,Task task,string[] modes) {
             for (int i = 0; i < modes.Length; i++) {
-                ISender sender = DoCreateSender2(modes[i]);
+                ISender sender = DoCreateTypedSender(modes[i]);
                 if (sender == null)
                     DoCount(msg, task);
                 else
@@ -55,7 +55,7 @@ namespace VALRELIO.Workflow.Messaging
 
         private void DoCancelMsg(Message msg, Task task, string[] modes) {
             for (int i = 0; i < modes.Length; i++) {
-                ISender sender = DoCreateSender2(modes[i]);
+                ISender sender = DoCreateTypedSender(modes[i]);
                 if (sender == null)
                     continue;
                 else
