@@ -41,13 +41,13 @@ namespace VALRELIO.Workflow.Messaging.Sender
         public long[] GetTerminatorIDs(Task task) {
             if (string.IsNullOrEmpty(task.TerminatorFullID))
                 return new long[0];
-            TaskExecutor exector = task.GetTerminator();
-            if (exector.OrgObject.ObjectKind == OrgObjectKind.Person) {
-                long _id = GetLong(exector);
+            TaskExecutor terminator = task.GetTerminator();
+            if (terminator.OrgObject.ObjectKind == OrgObjectKind.Person) {
+                long _id = GetLong(terminator);
                 return new long[] { _id };
             }
 
-            List<TaskExecutor> persons = TaskOrgUtils.GetPersons(exector.ID);
+            List<TaskExecutor> persons = TaskOrgUtils.GetPersons(terminator.ID);
             List<long> ids = new List<long>();
             for (int i = 0; i < persons.Count; i++) {
                 TaskExecutor te = persons[i];

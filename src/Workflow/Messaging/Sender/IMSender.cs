@@ -23,13 +23,13 @@ namespace VALRELIO.Workflow.Messaging.Sender
 
         protected override void DoCount() {
             long[] ids = GetExecutorIDs(Task);
-            long[] ids2 = GetTerminatorIDs(Task);
+            long[] terminatorIDs = GetTerminatorIDs(Task);
             GTPIMCountChangeMessage msg = new GTPIMCountChangeMessage();
             if (ids.Length > 0)
                 msg.To.Add(ids[0]);
-            if (ids2.Length > 0) {
-                if (!msg.To.Contains(ids2[0]))
-                    msg.To.Add(ids2[0]);
+            if (terminatorIDs.Length > 0) {
+                if (!msg.To.Contains(terminatorIDs[0]))
+                    msg.To.Add(terminatorIDs[0]);
             }
             msg.Sender = long.Parse(StringUtils.GetFileNameOnly(Task.CreatorFullID));
             msg.Catalog = Catalog;
