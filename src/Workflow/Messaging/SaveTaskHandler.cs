@@ -82,7 +82,7 @@ namespace VALRELIO.Workflow.Messaging
             if (!WorkflowConfig.Instance().Message.Enabled)
                 return;
 
-            List<Task> tasks = (List<Task>)Context.TryGetT<List<Task>>("tasks");
+            List<Task> tasks = Context.TryGetT<List<Task>>("tasks");
             List<Task> distList = new List<Task>();
             if (tasks == null)
                 return;

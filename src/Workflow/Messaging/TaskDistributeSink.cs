@@ -97,8 +97,7 @@ namespace VALRELIO.Workflow.Messaging
 
             for (int i = 0; i < lstExecutorsNew.Count; i++)
             {
-                TaskExecutor te = lstExecutorsNew[i];
-                Task t = DoCreateTask(parent, task, te);
+                Task t = DoCreateTask(parent, task, lstExecutorsNew[i]);
 
                 if (!htExecutor.Contains(t.ExecutorID.Replace(".T", "")))
                 {
@@ -124,8 +123,7 @@ namespace VALRELIO.Workflow.Messaging
 
             for (int i = 0; i < lstExecutorsNew.Count; i++)
             {
-                TaskExecutor te = lstExecutorsNew[i];
-                Task t = DoCreateTask(post, task, te);
+                Task t = DoCreateTask(post, task, lstExecutorsNew[i]);
 
                 if (!htExecutor.Contains(t.ExecutorID.Replace(".T", "")))
                 {

@@ -16,24 +16,20 @@ namespace VALRELIO.Workflow.Messaging.Sender
         private Task _task;
 
         public  long GetLong(TaskExecutor te) {
-            string id = StringUtils.GetFileNameOnly(te.ID);
-            return long.Parse(id);
+            return long.Parse(StringUtils.GetFileNameOnly(te.ID));
         }
         public long[] GetExecutorIDs(Task task) {
             if (string.IsNullOrEmpty(task.ExecutorFullID))
                 return new long[0];
             TaskExecutor exector = task.GetExecutor();
             if (exector.OrgObject.ObjectKind == OrgObjectKind.Person) {
-                long _id = GetLong(exector);
-                return new long[] { _id };
+                return new long[] { GetLong(exector) };
             }
 
             List<TaskExecutor> persons = TaskOrgUtils.GetPersons(exector.ID);
             List<long> ids = new List<long>();
             for (int i = 0; i < persons.Count; i++) {
-                TaskExecutor te = persons[i];
-                long _id = GetLong(te);
-                ids.Add(_id);
+                ids.Add(GetLong(persons[i]));
             }
             return ids.ToArray();
         }
@@ -43,16 +39,13 @@ namespace VALRELIO.Workflow.Messaging.Sender
                 return new long[0];
             TaskExecutor terminator = task.GetTerminator();
             if (terminator.OrgObject.ObjectKind == OrgObjectKind.Person) {
-                long _id = GetLong(terminator);
-                return new long[] { _id };
+                return new long[] { GetLong(terminator) };
             }
 
             List<TaskExecutor> persons = TaskOrgUtils.GetPersons(terminator.ID);
             List<long> ids = new List<long>();
             for (int i = 0; i < persons.Count; i++) {
-                TaskExecutor te = persons[i];
-                long _id = GetLong(te);
-                ids.Add(_id);
+                ids.Add(GetLong(persons[i]));
             }
             return ids.ToArray();
         }
@@ -64,8 +57,7 @@ namespace VALRELIO.Workflow.Messaging.Sender
         public MailAddress[] GetMails(Task task) {
             TaskExecutor exector = task.GetExecutor();
             if (exector.OrgObject.ObjectKind == OrgObjectKind.Person) {
-                string _mail = GetMail(exector.ID);
-                MailAddress mail = new MailAddress(_mail);
+                MailAddress mail = new MailAddress(GetMail(exector.ID));
                 mail.DisplayName = StringUtils.GetFileNameOnly(exector.Name);
                 return new MailAddress[] { mail };
             }
@@ -73,8 +65,7 @@ namespace VALRELIO.Workflow.Messaging.Sender
             List<TaskExecutor> persons = TaskOrgUtils.GetPersons(exector.ID);
             List<MailAddress> mails = new List<MailAddress>();
             for (int i = 0; i < persons.Count; i++) {
-                string _mail = GetMail(persons[i].ID);
-                MailAddress mail = new MailAddress(_mail);
+                MailAddress mail = new MailAddress(GetMail(persons[i].ID));
                 mail.DisplayName = StringUtils.GetFileNameOnly(persons[i].Name);
                 mails.Add(mail);
             }
@@ -88,15 +79,13 @@ namespace VALRELIO.Workflow.Messaging.Sender
         public string[] GetMPhones(Task task) {
             TaskExecutor exector = task.GetExecutor();
             if (exector.OrgObject.ObjectKind == OrgObjectKind.Person) {
-                string _mPhone = GetMPhone(exector.ID);
-                return new string[] { _mPhone };
+                return new string[] { GetMPhone(exector.ID) };
             }
 
             List<TaskExecutor> persons = TaskOrgUtils.GetPersons(exector.ID);
             List<string> mPhones = new List<string>();
             for (int i = 0; i < persons.Count; i++) {
-                string _mPhone = GetMPhone(persons[i].ID);
-                mPhones.Add(_mPhone);
+                mPhones.Add(GetMPhone(persons[i].ID));
             }
             return mPhones.ToArray();
         }
